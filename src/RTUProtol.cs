@@ -167,7 +167,7 @@ namespace PRIVIREX
         public byte bnum;
         public byte dtype;
         public byte cmd;
-        public byte Reserved;
+        public byte rrr;
     }
 
     [StructLayout(LayoutKind.Sequential)]
