@@ -143,6 +143,52 @@ namespace PRIVIREX
 
             return zbus_tx_buf.Length;
         }
+        //数据解析：取出zb_rx_buf中第一个完整的帧，zb_rx_buf留下其后的字节；无完整帧或校验错返回0
+        public byte zb_rx(ref byte[] zb_rx_buf, out byte[] final_adr, out byte[] data, out byte[] send_adr)
+        {
+            ushort usLen, nnn;
+
+            final_adr = null;
+            data = null;
+            send_adr = null;
+
+            int start = Array.IndexOf(zb_rx_buf, (byte)0x7E);
+            if (start < 0 || zb_rx_buf.Length < start + 3)
+                return 0;
+
+            usLen = (ushort)((zb_rx_buf[start + 1] << 8) + zb_rx_buf[start + 2]);
+            if (zb_rx_buf.Length < start + usLen + 4)
+                return 0;
+
+            // The counted span runs from the frame type to the byte before the checksum.
+            byte[] frame = new byte[usLen];
+            Array.Copy(zb_rx_buf, start + 3, frame, 0, usLen);
+            byte sum = zb_rx_buf[start + usLen + 3];
+
+            byte[] rest = new byte[zb_rx_buf.Length - start - usLen - 4];
+            Array.Copy(zb_rx_buf, start + usLen + 4, rest, 0, rest.Length);
+            zb_rx_buf = rest;
+
+            if (Checksum(frame, usLen) != sum)
+                return 0;
+
+            if (frame[0] == ZB_DATA_RX64)
+                nnn = 8;
+            else if (frame[0] == ZB_DATA_RX16)
+                nnn = 2;
+            else
+                return frame[0];
+
+            // 源地址，RSSI，选项，数据
+            send_adr = new byte[nnn];
+            Array.Copy(frame, 1, send_adr, 0, nnn);
+            final_adr = (byte[])send_adr.Clone();
+
+            data = new byte[usLen - nnn - 3];
+            Array.Copy(frame, nnn + 3, data, 0, data.Length);
+
+            return frame[0];
+        }
         //收发最终接口
         public byte revresData(byte[] zb_rx_buf, out byte[] send_adr_buf, out byte[] final_adr_buf, out byte[] zb_rcmd_buf)
         {
