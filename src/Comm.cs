@@ -70,5 +70,24 @@ namespace PRIVIREX
             }
             return flag;
         }
+
+        /// <summary>
+        /// 下发一条RTU命令（加通讯协议头），返回去掉帧头的应答；发送失败或无应答返回null
+        /// </summary>
+        internal byte[] request(byte[] data, byte dtype, byte dgrop, byte did)
+        {
+            Task task = new Task();
+            byte[] buf, send_buf, recv_buf;
+
+            task.sendData(data, dtype, dgrop, did, out buf);
+            task.addComHead(buf, out send_buf);
+            if (send(send_buf, send_buf.Length) == 0)
+                return null;
+
+            int len = receive(out recv_buf);
+            if (len <= 2 || task.removeComHead(recv_buf, len, out buf) == 0)
+                return null;
+            return buf;
+        }
     }
 }

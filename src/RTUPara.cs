@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
 
@@ -67,6 +68,9 @@ namespace PRIVIREX
 
         private Task task = new Task();
         private SerialTask st = new SerialTask();
+        // 最后一次读到的参数，写参数时在其上修改（Reserved、KeyEnabled无对应输入框）
+        private RtuPara para = new RtuPara();
+        private TextBox[] macBoxes, ipBoxes, maskBoxes, gateBoxes;
 
         protected override void Dispose(bool disposing)
         {
@@ -615,6 +619,10 @@ namespace PRIVIREX
             // The form keeps this connection for its read and write handlers; it neither opens nor
             // disposes it.
             comm = com;
+            macBoxes = new TextBox[] { textBox_Mac1, textBox_Mac2, textBox_Mac3, textBox_Mac4, textBox_Mac5, textBox_Mac6 };
+            ipBoxes = new TextBox[] { ipbox1, ipbox2, ipbox3, ipbox4 };
+            maskBoxes = new TextBox[] { maskbox1, maskbox2, maskbox3, maskbox4 };
+            gateBoxes = new TextBox[] { gatebox1, gatebox2, gatebox3, gatebox4 };
         }
 
         private void button_compute_Click(object sender, EventArgs e)
@@ -635,6 +643,133 @@ namespace PRIVIREX
             }
             catch
             { }
+        }
+
+        private unsafe void button_Read_Click(object sender, EventArgs e)
+        {
+            byte dtype, dgrop, did;
+            byte[] data;
+
+            try
+            {
+                byte[] buf = comm.request(null, Task.RPCCOM_PARA_RCMD, 0, 0);
+                if (buf == null ||
+                    task.recvData(buf, out dtype, out dgrop, out did, out data) < Marshal.SizeOf(para) ||
+                    dtype != Task.RPCCOM_PARA_RCMD)
+                {
+                    this.Text = "RTU配置：读参数无应答";
+                    return;
+                }
+
+                int size = Marshal.SizeOf(para);
+                IntPtr ptr = Marshal.AllocHGlobal(size);
+                Marshal.Copy(data, 0, ptr, size);
+                RtuPara p = (RtuPara)Marshal.PtrToStructure(ptr, typeof(RtuPara));
+                Marshal.FreeHGlobal(ptr);
+
+                textBox_Name.Text = getString(&p.name.FixedElementField, 20);
+                yj_type.SelectedIndex = p.yj_type;
+                textBox_rtuchl.Text = p.Channel.ToString();
+                textBox_rtupl.Text = p.PowerLevel.ToString();
+                textBox_rtuid.Text = Convert.ToString(p.id, 16).ToUpper();
+                textBox_Station0.Text = p.us0_station.ToString();
+                textBox_Baud0.Text = p.us0_baud.ToString();
+                textBox_Station1.Text = p.us1_station.ToString();
+                textBox_Baud1.Text = p.us1_baud.ToString();
+                showBytes(&p.net_id.FixedElementField, macBoxes, "X2");
+                showBytes(&p.net_ip.FixedElementField, ipBoxes, "D");
+                showBytes(&p.net_mask.FixedElementField, maskBoxes, "D");
+                showBytes(&p.net_gateway.FixedElementField, gateBoxes, "D");
+                textBox_Port.Text = p.net_port.ToString();
+                textBox_zbkey.Text = getString(&p.Key.FixedElementField, 32);
+
+                para = p;
+                this.Text = "RTU配置：读参数成功";
+            }
+            catch (Exception ex)
+            {
+                this.Text = "RTU配置：读参数失败，" + ex.Message;
+            }
+        }
+
+        private unsafe void button_Write_Click(object sender, EventArgs e)
+        {
+            byte dtype, dgrop, did;
+            byte[] data;
+            RtuPara p = para;
+
+            try
+            {
+                setString(&p.name.FixedElementField, 20, textBox_Name.Text);
+                p.yj_type = Convert.ToByte(yj_type.SelectedIndex);
+                p.Channel = Convert.ToByte(textBox_rtuchl.Text);
+                p.PowerLevel = Convert.ToByte(textBox_rtupl.Text);
+                p.id = Convert.ToUInt16(textBox_rtuid.Text, 16);
+                p.us0_station = Convert.ToByte(textBox_Station0.Text);
+                p.us0_baud = Convert.ToUInt16(textBox_Baud0.Text);
+                p.us1_station = Convert.ToByte(textBox_Station1.Text);
+                p.us1_baud = Convert.ToUInt16(textBox_Baud1.Text);
+                takeBytes(&p.net_id.FixedElementField, macBoxes, 16);
+                takeBytes(&p.net_ip.FixedElementField, ipBoxes, 10);
+                takeBytes(&p.net_mask.FixedElementField, maskBoxes, 10);
+                takeBytes(&p.net_gateway.FixedElementField, gateBoxes, 10);
+                p.net_port = Convert.ToUInt16(textBox_Port.Text);
+                setString(&p.Key.FixedElementField, 32, textBox_zbkey.Text);
+
+                byte[] rec = new byte[Marshal.SizeOf(p)];
+                IntPtr ptr = Marshal.AllocHGlobal(rec.Length);
+                Marshal.StructureToPtr(p, ptr, false);
+                Marshal.Copy(ptr, rec, 0, rec.Length);
+                Marshal.FreeHGlobal(ptr);
+
+                // 参数CRC：第2字节至末尾
+                byte[] body = new byte[rec.Length - 2];
+                Array.Copy(rec, 2, body, 0, body.Length);
+                p.Checksum = st.CRC16(body, (ushort)body.Length);
+                Array.Copy(BitConverter.GetBytes(p.Checksum), rec, 2);
+
+                byte[] buf = comm.request(rec, Task.RPCCOM_PARA_WCMD, 0, 0);
+                if (buf == null ||
+                    task.recvData(buf, out dtype, out dgrop, out did, out data) < 0 ||
+                    dtype != Task.RPCCOM_PARA_WCMD)
+                {
+                    this.Text = "RTU配置：写参数无应答";
+                    return;
+                }
+                para = p;
+                this.Text = "RTU配置：写参数成功";
+            }
+            catch (Exception ex)
+            {
+                this.Text = "RTU配置：写参数失败，" + ex.Message;
+            }
+        }
+
+        private unsafe string getString(byte* p, int len)
+        {
+            byte[] b = new byte[len];
+            for (int i = 0; i < len; i++)
+                b[i] = p[i];
+            return Encoding.Default.GetString(b).TrimEnd('\0');
+        }
+
+        private unsafe void setString(byte* p, int len, string str)
+        {
+            byte[] b = Encoding.Default.GetBytes(str);
+            for (int i = 0; i < len; i++)
+                p[i] = (i < b.Length) ? b[i] : (byte)0;
+        }
+
+        private unsafe void showBytes(byte* p, TextBox[] boxes, string format)
+        {
+            for (int i = 0; i < boxes.Length; i++)
+                boxes[i].Text = p[i].ToString(format);
+        }
+
+        private unsafe void takeBytes(byte* p, TextBox[] boxes, int fromBase)
+        {
+            for (int i = 0; i < boxes.Length; i++)
+                p[i] = Convert.ToByte(boxes[i].Text, fromBase);
         }
     }
 }
