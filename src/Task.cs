@@ -321,7 +321,7 @@ namespace PRIVIREX
                 }
                 int size = Marshal.SizeOf(paraData);
                 IntPtr ptr = Marshal.AllocHGlobal(size);
-                Marshal.Copy(recvArray, sizeof(PcCmdHead), ptr, Math.Min(head->len - 4, size));
+                Marshal.Copy(recvArray, sizeof(PcCmdHead), ptr, Math.Min((int)head->len, size));
                 paraData = (MessageFrame)Marshal.PtrToStructure(ptr, typeof(MessageFrame));
                 Marshal.FreeHGlobal(ptr);
             }
