@@ -294,7 +294,7 @@ namespace PRIVIREX
         private bool linked()
         {
             if (comm == null)
-                label_Status.Text = "未打开通讯口";
+                label_Status.Text = "请先打开串口或连接网口";
             return comm != null;
         }
 

@@ -49,7 +49,7 @@ namespace PRIVIREX.Tests
             {
                 form.Show();
                 Peer.Find<Button>(form, "button_RTU").PerformClick();
-                Assert.Equal("未打开通讯口", Status(form));
+                Assert.Equal("请先打开串口或连接网口", Status(form));
 
                 TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
                 closed.Start();
