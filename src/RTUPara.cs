@@ -645,23 +645,33 @@ namespace PRIVIREX
             { }
         }
 
-        private unsafe void button_Read_Click(object sender, EventArgs e)
+        /// <summary>
+        /// 下发命令，应答与命令类型相同时返回应答的数据，否则返回null
+        /// </summary>
+        private byte[] exchange(byte[] rec, byte dtype)
         {
-            byte dtype, dgrop, did;
+            byte rtype, dgrop, did;
             byte[] data;
 
+            byte[] buf = comm.request(rec, dtype, 0, 0);
+            if (buf == null)
+                return null;
+            task.recvData(buf, out rtype, out dgrop, out did, out data);
+            return (rtype == dtype) ? data : null;
+        }
+
+        private unsafe void button_Read_Click(object sender, EventArgs e)
+        {
             try
             {
-                byte[] buf = comm.request(null, Task.RPCCOM_PARA_RCMD, 0, 0);
-                if (buf == null ||
-                    task.recvData(buf, out dtype, out dgrop, out did, out data) < Marshal.SizeOf(para) ||
-                    dtype != Task.RPCCOM_PARA_RCMD)
+                int size = Marshal.SizeOf(para);
+                byte[] data = exchange(null, Task.RPCCOM_PARA_RCMD);
+                if (data == null || data.Length < size)
                 {
                     this.Text = "RTU配置：读参数无应答";
                     return;
                 }
 
-                int size = Marshal.SizeOf(para);
                 IntPtr ptr = Marshal.AllocHGlobal(size);
                 Marshal.Copy(data, 0, ptr, size);
                 RtuPara p = (RtuPara)Marshal.PtrToStructure(ptr, typeof(RtuPara));
@@ -694,8 +704,6 @@ namespace PRIVIREX
 
         private unsafe void button_Write_Click(object sender, EventArgs e)
         {
-            byte dtype, dgrop, did;
-            byte[] data;
             RtuPara p = para;
 
             try
@@ -728,10 +736,7 @@ namespace PRIVIREX
                 p.Checksum = st.CRC16(body, (ushort)body.Length);
                 Array.Copy(BitConverter.GetBytes(p.Checksum), rec, 2);
 
-                byte[] buf = comm.request(rec, Task.RPCCOM_PARA_WCMD, 0, 0);
-                if (buf == null ||
-                    task.recvData(buf, out dtype, out dgrop, out did, out data) < 0 ||
-                    dtype != Task.RPCCOM_PARA_WCMD)
+                if (exchange(rec, Task.RPCCOM_PARA_WCMD) == null)
                 {
                     this.Text = "RTU配置：写参数无应答";
                     return;
