@@ -193,7 +193,10 @@ namespace PRIVIREX
 
                 int size = Marshal.SizeOf(nmlData);
                 IntPtr ptr = Marshal.AllocHGlobal(size);
-                Marshal.Copy(recvArray, sizeof(PcCmdHead) + 4, ptr, Math.Min(head->len - 4, size));
+                Marshal.StructureToPtr(nmlData, ptr, false);
+                int count = Math.Min(Math.Min(head->len - 4, size), recvArray.Length - sizeof(PcCmdHead) - 4);
+                if (count > 0)
+                    Marshal.Copy(recvArray, sizeof(PcCmdHead) + 4, ptr, count);
                 nmlData = (MdNmlData)Marshal.PtrToStructure(ptr, typeof(MdNmlData));
                 Marshal.FreeHGlobal(ptr);
             }
@@ -228,7 +231,8 @@ namespace PRIVIREX
 
                 int size = Marshal.SizeOf(iompara);
                 IntPtr ptr = Marshal.AllocHGlobal(size);
-                Marshal.Copy(recvArray, sizeof(PcCmdHead), ptr, Math.Min((int)head->len, size));
+                Marshal.StructureToPtr(iompara, ptr, false);
+                Marshal.Copy(recvArray, sizeof(PcCmdHead), ptr, Math.Min(Math.Min((int)head->len, size), recvArray.Length - sizeof(PcCmdHead)));
                 iompara = (IOMConfig)Marshal.PtrToStructure(ptr, typeof(IOMConfig));
                 Marshal.FreeHGlobal(ptr);
             }
@@ -282,7 +286,10 @@ namespace PRIVIREX
 
                 int size = Marshal.SizeOf(paraData);
                 IntPtr ptr = Marshal.AllocHGlobal(size);
-                Marshal.Copy(recvArray, sizeof(PcCmdHead) + 4, ptr, Math.Min(head->len - 4, size));
+                Marshal.StructureToPtr(paraData, ptr, false);
+                int count = Math.Min(Math.Min(head->len - 4, size), recvArray.Length - sizeof(PcCmdHead) - 4);
+                if (count > 0)
+                    Marshal.Copy(recvArray, sizeof(PcCmdHead) + 4, ptr, count);
                 paraData = (MdParaData)Marshal.PtrToStructure(ptr, typeof(MdParaData));
                 Marshal.FreeHGlobal(ptr);
             }
@@ -321,7 +328,8 @@ namespace PRIVIREX
                 }
                 int size = Marshal.SizeOf(paraData);
                 IntPtr ptr = Marshal.AllocHGlobal(size);
-                Marshal.Copy(recvArray, sizeof(PcCmdHead), ptr, Math.Min((int)head->len, size));
+                Marshal.StructureToPtr(paraData, ptr, false);
+                Marshal.Copy(recvArray, sizeof(PcCmdHead), ptr, Math.Min(Math.Min((int)head->len, size), recvArray.Length - sizeof(PcCmdHead)));
                 paraData = (MessageFrame)Marshal.PtrToStructure(ptr, typeof(MessageFrame));
                 Marshal.FreeHGlobal(ptr);
             }
@@ -336,13 +344,13 @@ namespace PRIVIREX
             {
                 PcCmdHead* head=(PcCmdHead*)p;
 
-                byteArraytoushortArray(recvArray, sizeof(PcCmdHead), head->len, out data);
+                byteArraytoushortArray(recvArray, sizeof(PcCmdHead), Math.Min(head->len, recvArray.Length - sizeof(PcCmdHead)), out data);
 
                 did = head->did;
 
                 str = "数据组顺序号：" + did.ToString();
 
-                if (head->did == 0)
+                if (head->did == 0 && data.Length >= 6)
                 {
                     str = str + "    同步时间：" + (data[0] * 10).ToString() + "ms";
                     str = str + "    时间标记：" + (data[1] * 10).ToString() + "ms";
