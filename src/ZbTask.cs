@@ -40,8 +40,7 @@ namespace PRIVIREX
         //数据封装
         public ushort BuildTxFrame(byte[] zbadr, byte zbadr_type, byte[] cmd_buf, ushort len, out byte[] tx_buf)
         {
-            byte j;
-            ushort usLen, nnn;
+            ushort j, usLen, nnn;
             if (0 == zbadr_type)
             {
                 // A 16-bit destination address takes 2 bytes and frame type 0x01, a 64-bit one
@@ -84,8 +83,8 @@ namespace PRIVIREX
             j = Checksum(send_data_buf, usLen);//校验和
 
             // The checksum is the last byte, right after the counted span.
-            tx_buf[usLen + 3] = j;
-            return (byte)(usLen + 4);
+            tx_buf[usLen + 3] = (byte)j;
+            return (ushort)(usLen + 4);
 
         }
 
@@ -233,10 +232,12 @@ namespace PRIVIREX
             {
                 cmdL = data[5];
 
-                // Only commands 1 and 2 carry data from index 7 on. Other commands are still
-                // returned, but final_data stays null.
+                // Only commands 1 and 2 carry data from index 7 on; a frame too short for it gives
+                // -1. Other commands are still returned, but final_data stays null.
                 if ((1 == cmdL) || (2 == cmdL))
                 {
+                    if (data.Length < 7)
+                        return -1;
                     final_data = new byte[data.Length - 7];
                     Array.Copy(data, 7, final_data, 0, final_data.Length);
                 }
