@@ -40,37 +40,37 @@ namespace PRIVIREX
         //数据封装
         public ushort BuildTxFrame(byte[] zbadr, byte zbadr_type, byte[] cmd_buf, ushort len, out byte[] tx_buf)
         {
-            ushort j, usLen, nnn;
+            ushort j, usLen, adr_len;
             if (0 == zbadr_type)
             {
                 // A 16-bit destination address takes 2 bytes and frame type 0x01, a 64-bit one
-                // takes 8 bytes and frame type 0. The size is the payload plus 5 + nnn bytes plus
-                // start, two length bytes and checksum.
+                // takes 8 bytes and frame type 0. The size is the payload plus 5 + adr_len bytes
+                // plus start, two length bytes and checksum.
                 tx_buf = new byte[len + 9];
-                tx_buf[3] = 0x01;
-                nnn = 2;
+                tx_buf[3] = ZB_DATA_TX16;
+                adr_len = 2;
             }
             else
             {
                 tx_buf = new byte[len + 15];
-                tx_buf[3] = 0;
-                nnn = 8;
+                tx_buf[3] = ZB_DATA_TX64;
+                adr_len = 8;
             }
             tx_buf[0] = 0x7E;//起始符
 
             //2-3，长度
-            usLen = (ushort)(len + 3 + nnn);
+            usLen = (ushort)(len + 3 + adr_len);
             tx_buf[1] = (byte)(usLen >> 8);
             tx_buf[2] = (byte)usLen;
             tx_buf[4] = 0; //目的类型
 
-            for (j = 0; j < nnn; j++)
+            for (j = 0; j < adr_len; j++)
                 tx_buf[j + 5] = zbadr[j];//目的地址
 
-            tx_buf[5 + nnn] = 0;//协议类型
+            tx_buf[5 + adr_len] = 0;//协议类型
 
             for (j = 0; j < len; j++)
-                tx_buf[j + 6 + nnn] = cmd_buf[j];//数据
+                tx_buf[j + 6 + adr_len] = cmd_buf[j];//数据
 
             // Only the usLen bytes after the length field go into the checksum. The start byte and
             // the length itself are left out.
@@ -145,7 +145,7 @@ namespace PRIVIREX
         //数据解析：取出zb_rx_buf中第一个完整的帧，zb_rx_buf留下其后的字节；无完整帧或校验错返回0
         public byte zb_rx(ref byte[] zb_rx_buf, out byte[] final_adr, out byte[] data, out byte[] send_adr)
         {
-            ushort usLen, nnn;
+            ushort usLen, adr_len;
 
             final_adr = null;
             data = null;
@@ -172,19 +172,19 @@ namespace PRIVIREX
                 return 0;
 
             if (frame[0] == ZB_DATA_RX64)
-                nnn = 8;
+                adr_len = 8;
             else if (frame[0] == ZB_DATA_RX16)
-                nnn = 2;
+                adr_len = 2;
             else
                 return frame[0];
 
             // 源地址，RSSI，选项，数据
-            send_adr = new byte[nnn];
-            Array.Copy(frame, 1, send_adr, 0, nnn);
+            send_adr = new byte[adr_len];
+            Array.Copy(frame, 1, send_adr, 0, adr_len);
             final_adr = (byte[])send_adr.Clone();
 
-            data = new byte[usLen - nnn - 3];
-            Array.Copy(frame, nnn + 3, data, 0, data.Length);
+            data = new byte[usLen - adr_len - 3];
+            Array.Copy(frame, adr_len + 3, data, 0, data.Length);
 
             return frame[0];
         }
@@ -202,9 +202,9 @@ namespace PRIVIREX
 
             byte mode = this.zb_rx(ref zb_rx_buf, out final_adr, out data, out send_adr);
 
-            // Only the 128 and 129 data types are unpacked. Any other mode returns device type 0
+            // Only RX64 and RX16 frames are unpacked. Any other mode returns device type 0
             // with all outputs null.
-            if (129 == mode || 128 == mode)
+            if (ZB_DATA_RX16 == mode || ZB_DATA_RX64 == mode)
             {
                 // The first payload byte is the device type. The rest is the command.
                 devType = data[0];
@@ -228,13 +228,13 @@ namespace PRIVIREX
 
             int cmdL;
             //帧类型
-            if (data[4] == 128 || data[4] == 129)
+            if (data[4] == NAME_DATA || data[4] == TEST_DATA)
             {
                 cmdL = data[5];
 
-                // Only commands 1 and 2 carry data from index 7 on; a frame too short for it gives
-                // -1. Other commands are still returned, but final_data stays null.
-                if ((1 == cmdL) || (2 == cmdL))
+                // Only the read and write commands carry data from index 7 on; a frame too short for
+                // it gives -1. Other commands are still returned, but final_data stays null.
+                if ((MDR_CMD == cmdL) || (MDW_CMD == cmdL))
                 {
                     if (data.Length < 7)
                         return -1;

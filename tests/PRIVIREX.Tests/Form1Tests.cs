@@ -37,7 +37,7 @@ namespace PRIVIREX.Tests
         static byte[] Instrument(byte[] request, byte[] data)
         {
             byte[] head = request.Skip(8).Take(8).ToArray();
-            head[5] = 128;
+            head[5] = ZbTask.NAME_DATA;
             return XBee(Peer.Hex("800013A200405230AA2800").Concat(head).Concat(data).ToArray());
         }
 
