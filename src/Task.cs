@@ -133,7 +133,7 @@ namespace PRIVIREX
             fixed (byte* tmp = sendArray)
             {
                 PcCmdHead* tmpHead = (PcCmdHead*)(tmp);
-                tmpHead->xytype = 1;
+                tmpHead->xytype = ANKONG;
                 tmpHead->code = 1;
                 tmpHead->dtype = dtype;
                 tmpHead->dgrop = dgrop;
@@ -177,7 +177,7 @@ namespace PRIVIREX
                 dgrop = head->dgrop;
                 did = head->did;
 
-                if (recvArray.Length <= 8 + 0)
+                if (recvArray.Length <= 8)
                 {
                     adr = null;
                     return recvArray.Length;
@@ -270,7 +270,7 @@ namespace PRIVIREX
                 dgrop = head->dgrop;
                 did = head->did;
 
-                if (recvArray.Length <= 8 + 0)
+                if (recvArray.Length <= 8)
                 {
                     adr = null;
                     return recvArray.Length;
@@ -305,7 +305,6 @@ namespace PRIVIREX
         /// <returns></returns>
         public unsafe int normalbj(byte[] recvArray, out byte dgrop, out byte did, out MessageFrame paraData)
         {
-            byte[] a = new byte[2], b;
             paraData = new MessageFrame();
 
             fixed (byte* p = recvArray)
@@ -322,7 +321,7 @@ namespace PRIVIREX
                 dgrop = head->dgrop;
                 did = head->did;
 
-                if (recvArray.Length <= 8 + 0)
+                if (recvArray.Length <= 8)
                 {
                     return recvArray.Length;
                 }
@@ -570,7 +569,7 @@ namespace PRIVIREX
             tx_buf[1] = (byte)(datalen >> 8);
             tx_buf[2] = (byte)datalen;
 
-            tx_buf[3] = 0x08;          //AT指令
+            tx_buf[3] = ZB_AT_TX;      //AT指令
             tx_buf[4] = 0x01;          //生效          
 
             for (i = 0; i < len; i++)
@@ -583,7 +582,7 @@ namespace PRIVIREX
                 data[j] = tx_buf[j + 3];
             }
 
-            i = ARC(data, (ushort)datalen);
+            i = ARC(data, datalen);
 
             tx_buf[datalen + 3] = i;
 
