@@ -92,16 +92,16 @@ namespace PRIVIREX
         public byte Checksum(Byte[] buf, ushort len)
         {
             ushort j;
-            Byte i = 0;
+            Byte sum = 0;
 
             // The byte sum wraps modulo 256.
             for (j = 0; j < len; j++)
-                i += buf[j];
+                sum += buf[j];
 
             // Counted bytes plus checksum add up to 0xFF modulo 256. For bytes 0x01 and 0x02 the
             // sum is 3 and the checksum is 0xFC.
-            i = (byte)(0xff - i);
-            return i;
+            sum = (byte)(0xff - sum);
+            return sum;
         }
 
         //封装数据
@@ -300,32 +300,32 @@ namespace PRIVIREX
         //16位ASCII--------------->8位ASCII
         public byte HexPairToByte(byte[] str)
         {
-            byte i = 0;
+            byte value = 0;
             // A character that is not a hex digit counts as 0 for its nibble. Upper and lower case
             // are both accepted.
-            if (str[0] >= 0x30 & str[0] <= 0x39) i = (byte)((str[0] - 0x30) << 4);
-            else if (str[0] >= 0x41 & str[0] <= 0x46) i = (byte)((str[0] - 0x41 + 10) << 4);
-            else if (str[0] >= 0x61 & str[0] <= 0x66) i = (byte)((str[0] - 0x61 + 10) << 4);
+            if (str[0] >= 0x30 & str[0] <= 0x39) value = (byte)((str[0] - 0x30) << 4);
+            else if (str[0] >= 0x41 & str[0] <= 0x46) value = (byte)((str[0] - 0x41 + 10) << 4);
+            else if (str[0] >= 0x61 & str[0] <= 0x66) value = (byte)((str[0] - 0x61 + 10) << 4);
 
-            if (str[1] >= 0x30 & str[1] <= 0x39) i = (byte)(i + str[1] - 0x30);
-            else if (str[1] >= 0x41 & str[1] <= 0x46) i = (byte)(i + str[1] - 0x41 + 10);
-            else if (str[1] >= 0x61 & str[1] <= 0x66) i = (byte)(i + str[1] - 0x61 + 10);
-            return i;
+            if (str[1] >= 0x30 & str[1] <= 0x39) value = (byte)(value + str[1] - 0x30);
+            else if (str[1] >= 0x41 & str[1] <= 0x46) value = (byte)(value + str[1] - 0x41 + 10);
+            else if (str[1] >= 0x61 & str[1] <= 0x66) value = (byte)(value + str[1] - 0x61 + 10);
+            return value;
         }
 
         public void ByteToHexPair(byte data, out byte[] str)
         {
             str = new byte[2];
 
-            byte ll = (byte)((data & 0xf0) >> 4);
-            byte mm = (byte)(data & 0x0f);
+            byte high = (byte)((data & 0xf0) >> 4);
+            byte low = (byte)(data & 0x0f);
 
             // Output digits are always uppercase.
-            if (ll > 9) str[0] = (byte)(0x41 + ll - 10);
-            else str[0] = (byte)(0x30 + ll);
+            if (high > 9) str[0] = (byte)(0x41 + high - 10);
+            else str[0] = (byte)(0x30 + high);
 
-            if (mm > 9) str[1] = (byte)(0x41 + mm - 10);
-            else str[1] = (byte)(0x30 + mm);
+            if (low > 9) str[1] = (byte)(0x41 + low - 10);
+            else str[1] = (byte)(0x30 + low);
         }
 
         public void hex_asc(byte[] hex_buf, out byte[] asc_buf, int num)
