@@ -80,10 +80,8 @@ namespace PRIVIREX
                 send_data_buf[i] = tx_buf[i + 3];
             }
 
-            j = Checksum(send_data_buf, usLen);//校验和
-
             // The checksum is the last byte, right after the counted span.
-            tx_buf[usLen + 3] = (byte)j;
+            tx_buf[usLen + 3] = Checksum(send_data_buf, usLen);//校验和
             return (ushort)(usLen + 4);
 
         }
